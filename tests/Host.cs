@@ -1,0 +1,63 @@
+using System;
+using System.IO;
+using Dawn;
+using GameNetcodeStuff;
+using Unity.Netcode;
+using UnityEngine;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace EvmeRen.Tests;
+
+/// <summary>
+/// The host's part, once for the whole run, as the example does it: the mod loader adds the
+/// plug-in, then the game starts a Netcode host, opens a save and starts a round with a local player.
+/// </summary>
+internal static class Host {
+    internal static readonly StringWriter Output = new();
+    internal static readonly NetworkManager Network;
+    internal static readonly GameNetworkManager Game;
+    internal static readonly StartOfRound Round;
+    internal static readonly PlayerControllerB Player;
+
+    static Host() {
+        Console.SetOut(Output);
+        new GameObject("BepInEx_Manager").AddComponent<Plugin>();
+        Network = new GameObject("NetworkManager").AddComponent<NetworkManager>();
+        Network.SetSingleton();
+        Network.StartHost();
+        DawnLib.SetCurrentContract(new PersistentDataContainer());
+        GameObject game = new("Game");
+        Game = game.AddComponent<GameNetworkManager>();
+        Round = game.AddComponent<StartOfRound>();
+        Player = new GameObject("Player").AddComponent<PlayerControllerB>();
+        Player.playerCollider = Player.gameObject.AddComponent<BoxCollider>();
+        Player.playerBodyAnimator = Player.gameObject.AddComponent<Animator>();
+        Player.playersManager = Round;
+        Game.localPlayerController = Player;
+        Round.Start();
+    }
+
+    internal static void Load() {
+    }
+
+    /// <summary>
+    /// What the plug-in wrote to the console while the action ran.
+    /// </summary>
+    internal static string Logged(Action action) {
+        int start = Output.GetStringBuilder().Length;
+        action();
+        return Output.GetStringBuilder().ToString(start, Output.GetStringBuilder().Length - start);
+    }
+
+    internal static void Steps(int count, float deltaTime = 0.25f) {
+        for (int i = 0; i < count; i++) {
+            Engine.Step(deltaTime);
+        }
+    }
+
+    internal static NamespacedKey Key(string key) => NamespacedKey.From("tests", key);
+
+    internal static T Make<T>(string name = "object") where T : Component => new GameObject(name).AddComponent<T>();
+}
