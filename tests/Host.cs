@@ -57,6 +57,21 @@ internal static class Host {
         }
     }
 
+    /// <summary>
+    /// Runs the action with a client of the host as the current NetworkManager.
+    /// </summary>
+    internal static void AsClient(Action<NetworkManager> action) {
+        NetworkManager client = Make<NetworkManager>("client");
+        client.StartClient();
+        client.SetSingleton();
+        try {
+            action(client);
+        } finally {
+            Network.SetSingleton();
+            client.Shutdown();
+        }
+    }
+
     internal static NamespacedKey Key(string key) => NamespacedKey.From("tests", key);
 
     internal static T Make<T>(string name = "object") where T : Component => new GameObject(name).AddComponent<T>();
