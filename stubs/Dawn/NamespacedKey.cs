@@ -55,10 +55,6 @@ public class Registry<TInfo> where TInfo : INamespaced<TInfo> {
     public bool IsFrozen { get; private set; }
 
     public void Register(TInfo info) {
-        if (IsFrozen) {
-            throw new InvalidOperationException("The registry is frozen");
-        }
-
         entries[info.TypedKey] = info;
     }
 

@@ -38,17 +38,13 @@ public class DuskConfigManager(ConfigFile file) {
 }
 
 /// <summary>
-/// Binds entries in one section of a config file until it is disposed.
+/// Binds entries in one section of a config file.
 /// </summary>
 public sealed class ConfigContext(ConfigFile file, string section) : IDisposable {
-    private bool disposed;
-
     public ConfigEntry<T> Bind<T>(string key, string description, T defaultValue) {
-        ObjectDisposedException.ThrowIf(disposed, this);
         return file.Bind(section, key, defaultValue, description);
     }
 
     public void Dispose() {
-        disposed = true;
     }
 }

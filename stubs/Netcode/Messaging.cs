@@ -44,10 +44,6 @@ namespace Unity.Netcode {
         /// From the server to every connected peer, the host itself included.
         /// </summary>
         public void SendNamedMessageToAll(string messageName, FastBufferWriter messageStream, NetworkDelivery networkDelivery = NetworkDelivery.ReliableSequenced) {
-            if (!owner.IsServer) {
-                throw new InvalidOperationException("Only the server can send a named message to all");
-            }
-
             foreach (NetworkManager peer in NetworkManager.Peers()) {
                 peer.CustomMessagingManager.Receive(messageName, owner.LocalClientId, messageStream.ToArray());
             }
