@@ -29,6 +29,7 @@ Heard("OnShipItemsLoaded", handler => RoundEvents.OnShipItemsLoaded += handler);
 Heard("OnShipUnlockablesSynced", handler => RoundEvents.OnShipUnlockablesSynced += handler);
 Heard("OnPlayersLoadedReset", handler => RoundEvents.OnPlayersLoadedReset += handler);
 Heard("OnLocalDisconnect", handler => RoundEvents.OnLocalDisconnect += handler);
+Heard("OnDestroy", handler => RoundEvents.OnDestroy += handler);
 #pragma warning disable CS0618
 RoundEvents.OnGameSaved += () => Console.WriteLine("heard OnGameSaved");
 #pragma warning restore CS0618
@@ -46,3 +47,4 @@ gameNetworkManager.SaveGame();
 gameNetworkManager.SaveItemsInShip();
 round.OnLocalDisconnect();
 network.Shutdown();
+UnityEngine.Object.Destroy(game);
