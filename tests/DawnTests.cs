@@ -6,7 +6,6 @@ using Dawn;
 using Dusk;
 using EvmeRen.Tools;
 using Newtonsoft.Json.Linq;
-using Unity.Collections;
 using Unity.Netcode;
 using UnityEngine;
 using Xunit;
@@ -83,24 +82,6 @@ public class DawnTests {
         Assert.False(DawnSaveData.ReadText(text, out _));
     }
 
-    private const string ServerMessage = "LordaVex.Lib.SollaLia.Server";
-    private const string ClientMessage = "LordaVex.Lib.SollaLia.Client";
-
-    private static void SendRaw(NetworkManager from, string message, ulong to, string key, string data) {
-        using FastBufferWriter writer = new(64, Allocator.Temp);
-        writer.WriteValueSafe(key);
-        writer.WriteValueSafe(data);
-        from.CustomMessagingManager.SendNamedMessage(message, to, writer);
-    }
-
-    private static void Record(NetworkManager peer, string message, List<string> heard) {
-        peer.CustomMessagingManager.RegisterNamedMessageHandler(message, (sender, reader) => {
-            reader.ReadValueSafe(out string key);
-            reader.ReadValueSafe(out string data);
-            heard.Add($"{sender} {key} {data}");
-        });
-    }
-
     [Fact]
     public void SaveSyncRestoresOnTheHostAndDelaysOrRequestsOnAClient() {
         NamespacedKey key = Host.Key("sync");
@@ -111,7 +92,7 @@ public class DawnTests {
         client.StartClient();
         try {
             Host.Round.Start();
-            Record(client, ClientMessage, farPeer);
+            Host.Record(client, Host.ClientMessage, farPeer);
             DawnSaveData.SaveText(key, "saved");
             Host.Round.LoadShipGrabbableItems();
             Assert.False(sync.Save("too early"));
@@ -124,20 +105,20 @@ public class DawnTests {
             value = "collected";
             Host.Game.SaveItemsInShip();
             Assert.True(DawnSaveData.ReadText(key, out saved) && saved == "collected");
-            SendRaw(client, ServerMessage, NetworkManager.ServerClientId, "tests:sync_request", "");
+            Host.SendRaw(client, Host.ServerMessage, NetworkManager.ServerClientId, "tests:sync_request", "");
             Assert.Equal($"0 tests:sync collected", farPeer[^1]);
 
             client.SetSingleton();
             Host.Round.Start();
             List<string> requests = [];
-            Record(Host.Network, ServerMessage, requests);
+            Host.Record(Host.Network, Host.ServerMessage, requests);
             Host.Round.SyncShipUnlockablesClientRpc();
-            SendRaw(Host.Network, ClientMessage, client.LocalClientId, "tests:sync", "pushed");
+            Host.SendRaw(Host.Network, Host.ClientMessage, client.LocalClientId, "tests:sync", "pushed");
             Host.Steps(4);
             Assert.Single(accepted);
             Host.Steps(1);
             Assert.Equal("pushed", accepted[^1]);
-            SendRaw(Host.Network, ClientMessage, client.LocalClientId, "tests:sync", "later");
+            Host.SendRaw(Host.Network, Host.ClientMessage, client.LocalClientId, "tests:sync", "later");
             Assert.Equal("later", accepted[^1]);
             Host.Round.OnLocalDisconnect();
             Host.Round.Start();

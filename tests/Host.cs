@@ -1,7 +1,9 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using Dawn;
 using GameNetcodeStuff;
+using Unity.Collections;
 using Unity.Netcode;
 using UnityEngine;
 using Xunit;
@@ -70,6 +72,30 @@ internal static class Host {
             Network.SetSingleton();
             client.Shutdown();
         }
+    }
+
+    internal const string ServerMessage = "LordaVex.Lib.SollaLia.Server";
+    internal const string ClientMessage = "LordaVex.Lib.SollaLia.Client";
+
+    /// <summary>
+    /// Plays the far peer: sends a SollaLia message as the plug-in on another peer would.
+    /// </summary>
+    internal static void SendRaw(NetworkManager from, string message, ulong to, string key, string data) {
+        using FastBufferWriter writer = new(64, Allocator.Temp);
+        writer.WriteValueSafe(key);
+        writer.WriteValueSafe(data);
+        from.CustomMessagingManager.SendNamedMessage(message, to, writer);
+    }
+
+    /// <summary>
+    /// Plays the far peer: records the SollaLia messages that reach it.
+    /// </summary>
+    internal static void Record(NetworkManager peer, string message, List<string> heard) {
+        peer.CustomMessagingManager.RegisterNamedMessageHandler(message, (sender, reader) => {
+            reader.ReadValueSafe(out string key);
+            reader.ReadValueSafe(out string data);
+            heard.Add($"{sender} {key} {data}");
+        });
     }
 
     internal static NamespacedKey Key(string key) => NamespacedKey.From("tests", key);

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using Dawn;
 using EvmeRen.Tools;
-using Unity.Collections;
 using Unity.Netcode;
 using UnityEngine;
 using Xunit;
@@ -9,17 +8,7 @@ using Xunit;
 namespace EvmeRen.Tests;
 
 public class NetcodeTests {
-    private const string ServerMessage = "LordaVex.Lib.SollaLia.Server";
-    private const string ClientMessage = "LordaVex.Lib.SollaLia.Client";
-
     public NetcodeTests() => Host.Load();
-
-    private static void SendRaw(NetworkManager from, string message, NamespacedKey key, string data) {
-        using FastBufferWriter writer = new(64, Allocator.Temp);
-        writer.WriteValueSafe(key.ToString());
-        writer.WriteValueSafe(data);
-        from.CustomMessagingManager.SendNamedMessage(message, NetworkManager.ServerClientId, writer);
-    }
 
     [Fact]
     public void SollaLiaCarriesKeyedMessagesBetweenServerAndClients() {
@@ -29,11 +18,7 @@ public class NetcodeTests {
         NetworkManager client = Host.Make<NetworkManager>("client");
         Assert.True(client.StartClient());
         List<string> farPeer = [];
-        client.CustomMessagingManager.RegisterNamedMessageHandler(ClientMessage, (sender, reader) => {
-            reader.ReadValueSafe(out string key);
-            reader.ReadValueSafe(out string data);
-            farPeer.Add($"{sender} {key} {data}");
-        });
+        Host.Record(client, Host.ClientMessage, farPeer);
 
         List<string> heard = [];
         NamespacedKey key = Host.Key("chat");
@@ -45,7 +30,7 @@ public class NetcodeTests {
         SollaLia.AddServerHandler(key, first);
         SollaLia.AddClientHandler(key, onClient);
         try {
-            SendRaw(client, ServerMessage, key, "hi");
+            Host.SendRaw(client, Host.ServerMessage, NetworkManager.ServerClientId, key.ToString(), "hi");
             Assert.Equal([$"first {client.LocalClientId} hi", $"second {client.LocalClientId} hi"], heard);
             SollaLia.RemoveServerHandler(key, first);
             Assert.True(SollaLia.SendToServer(key, "self"));
@@ -61,7 +46,7 @@ public class NetcodeTests {
             Host.Network.SetSingleton();
             Host.Round.Start();
             Host.Round.OnLocalDisconnect();
-            SendRaw(client, ServerMessage, key, "after disconnect");
+            Host.SendRaw(client, Host.ServerMessage, NetworkManager.ServerClientId, key.ToString(), "after disconnect");
             Assert.Equal(4, heard.Count);
         } finally {
             SollaLia.RemoveServerHandler(key, second);
