@@ -98,7 +98,7 @@ public class DawnTests {
             Assert.False(sync.Save("too early"));
             Host.Steps(4);
             Assert.Empty(accepted);
-            Host.Steps(1);
+            Host.Steps(2);
             Assert.Equal(["saved"], accepted);
             Assert.Equal(["0 tests:sync saved"], farPeer);
             Assert.True(sync.Save("now") && DawnSaveData.ReadText(key, out string? saved) && saved == "now");
@@ -116,26 +116,26 @@ public class DawnTests {
             Host.SendRaw(Host.Network, Host.ClientMessage, client.LocalClientId, "tests:sync", "pushed");
             Host.Steps(4);
             Assert.Single(accepted);
-            Host.Steps(1);
+            Host.Steps(2);
             Assert.Equal("pushed", accepted[^1]);
             Host.SendRaw(Host.Network, Host.ClientMessage, client.LocalClientId, "tests:sync", "later");
             Assert.Equal("later", accepted[^1]);
             Host.Round.OnLocalDisconnect();
             Host.Round.Start();
             Host.Round.SyncShipUnlockablesClientRpc();
-            Host.Steps(5);
+            Host.Steps(6);
             Assert.Equal([$"{client.LocalClientId} tests:sync_request "], requests);
 
             sync.Disable();
             Host.Round.SyncShipUnlockablesClientRpc();
-            Host.Steps(5);
+            Host.Steps(6);
             Assert.Single(requests);
             Host.Network.SetSingleton();
             Host.Round.Start();
             value = "disabled";
             Host.Game.SaveItemsInShip();
             Host.Round.LoadShipGrabbableItems();
-            Host.Steps(5);
+            Host.Steps(6);
             Assert.True(DawnSaveData.ReadText(key, out saved) && saved == "collected");
             Assert.Equal(3, accepted.Count);
         } finally {

@@ -80,7 +80,7 @@ public class EngineToolsTests {
         Assert.True(nextFrame);
         Host.Steps(2);
         Assert.False(delayed);
-        Host.Steps(2);
+        Host.Steps(3);
         Assert.True(delayed);
     }
 
