@@ -193,6 +193,9 @@ public class EngineToolsTests {
         HeldItem broken = Holding(Host.Player, new RuntimeAnimatorController("UpperBodyEmotes"), remote);
         Assert.Contains("layer EmotesNoArms is missing", Host.Logged(() => Assert.False(broken.Swap())));
         Assert.Same(localGame, animator.runtimeAnimatorController);
+        state = animator.GetCurrentAnimatorStateInfo(0);
+        Assert.Equal((Animator.StringToHash("Walk"), 0.4f), (state.fullPathHash, state.normalizedTime));
+        Assert.True(animator.GetBool(Animator.StringToHash("Walking")) && animator.GetBool(Animator.StringToHash("crouching")));
     }
 
     [Fact]

@@ -109,7 +109,8 @@ public class PlayerAnimatorTools
 
         playerAnimator.runtimeAnimatorController = replacementAnimator;
         // The replacement must carry every named layer the game drives; if one is missing the
-        // original controller goes back and all fields are cleared so IsActive stays false.
+        // original controller goes back with the saved state and bools, and all fields are
+        // cleared so IsActive stays false.
         for (var i = 0; i < RequiredPlayerLayers.Length; i++)
         {
             if (playerAnimator.GetLayerIndex(RequiredPlayerLayers[i]) >= 0)
@@ -118,6 +119,13 @@ public class PlayerAnimatorTools
             }
 
             playerAnimator.runtimeAnimatorController = originalAnimator;
+            playerAnimator.Rebind();
+            playerAnimator.Play(state.fullPathHash, 0, normalizedTime);
+            playerAnimator.SetBool(CrouchingHash, crouching);
+            playerAnimator.SetBool(WalkingHash, walking);
+            playerAnimator.SetBool(JumpingHash, jumping);
+            playerAnimator.SetBool(SprintingHash, sprinting);
+            playerAnimator.Update(0f);
             Log.Warn($"Player animator could not be changed because layer {RequiredPlayerLayers[i]} is missing");
             this.animator = null;
             this.originalAnimator = null;
