@@ -117,12 +117,11 @@ public class DawnSaveSync {
             return false;
         }
 
-        string raw = data;
-        if (!DawnSaveData.SaveText(dataKey, raw)) {
+        if (!DawnSaveData.SaveText(dataKey, data)) {
             return false;
         }
 
-        rawData = raw;
+        rawData = data;
         dataReceived = true;
         return true;
     }
@@ -134,7 +133,7 @@ public class DawnSaveSync {
 
         // Returns false though the save already succeeded, so false does not mean nothing was
         // stored.
-        if (PublishRaw(rawData) == false) {
+        if (!PublishRaw(rawData)) {
             Log.Warn($"Dawn save sync saved {dataKey} but could not send it");
             return false;
         }

@@ -96,8 +96,7 @@ public static class FindItems
 
         // The key test runs before the caller's filter, so that filter only ever sees items with
         // the matching key.
-        List<GrabbableObject> result = Active(item => MatchesDawnKey(item, itemKey) && (itemFilter is null || itemFilter(item)));
-        return result;
+        return Active(item => MatchesDawnKey(item, itemKey) && (itemFilter is null || itemFilter(item)));
     }
 
     /// <summary>
@@ -110,8 +109,7 @@ public static class FindItems
     public static GrabbableObject? ClosestTo(Vector3 position, float radius, Func<GrabbableObject, bool>? itemFilter = null)
     {
         GrabbableObject[] items = UnityEngine.Object.FindObjectsByType<GrabbableObject>(FindObjectsInactive.Exclude, FindObjectsSortMode.None);
-        GrabbableObject? result = ClosestTo(position, radius, items, itemFilter);
-        return result;
+        return ClosestTo(position, radius, items, itemFilter);
     }
 
     /// <summary>
@@ -130,8 +128,7 @@ public static class FindItems
         }
 
         GrabbableObject[] items = UnityEngine.Object.FindObjectsByType<GrabbableObject>(FindObjectsInactive.Exclude, FindObjectsSortMode.None);
-        GrabbableObject? result = ClosestTo(itemKey, position, radius, items, itemFilter);
-        return result;
+        return ClosestTo(itemKey, position, radius, items, itemFilter);
     }
 
     /// <summary>
@@ -205,12 +202,10 @@ public static class FindItems
             throw new ArgumentNullException(nameof(items));
         }
 
-        GrabbableObject? result = ClosestTo(
+        return ClosestTo(
             position,
             radius,
             items,
             item => MatchesDawnKey(item, itemKey) && (itemFilter is null || itemFilter(item)));
-
-        return result;
     }
 }

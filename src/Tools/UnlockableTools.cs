@@ -38,7 +38,7 @@ public static class UnlockableTools
 
             var info = unlockable.GetDawnInfo();
             // The first matching entry decides the result.
-            if (info != null && key.Equals((NamespacedKey)info.TypedKey))
+            if (info != null && key.Equals(info.TypedKey))
             {
                 return unlockable.hasBeenUnlockedByPlayer;
             }
