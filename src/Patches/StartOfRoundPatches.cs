@@ -84,13 +84,13 @@ internal static class StartOfRoundPatches {
       return;
     }
 
-    GameNetworkManager nm = GameNetworkManager.Instance;
-    if (nm == null || nm.localPlayerController == null) {
+    GameNetworkManager gameNetworkManager = GameNetworkManager.Instance;
+    if (gameNetworkManager == null || gameNetworkManager.localPlayerController == null) {
       __state = default;
       return;
     }
 
-    Vector3 localPos = nm.localPlayerController.transform.position;
+    Vector3 localPos = gameNetworkManager.localPlayerController.transform.position;
     // The check point sits 0.25 units above the player's position, so a player standing on an
     // extra area's floor is still tested inside it.
     __state = ShipBoundsRegistry.UseExtraBounds(localPos + (Vector3.up * 0.25f), true, true);
@@ -113,12 +113,12 @@ internal static class StartOfRoundPatches {
       return true;
     }
 
-    GameNetworkManager nm = GameNetworkManager.Instance;
-    if (nm == null || nm.localPlayerController == null) {
+    GameNetworkManager gameNetworkManager = GameNetworkManager.Instance;
+    if (gameNetworkManager == null || gameNetworkManager.localPlayerController == null) {
       return true;
     }
 
-    return ShipBoundsRegistry.ExtraColliderAt(nm.localPlayerController.transform.position) == null;
+    return ShipBoundsRegistry.ExtraColliderAt(gameNetworkManager.localPlayerController.transform.position) == null;
   }
 
   /// <summary>
